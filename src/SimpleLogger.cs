@@ -13,6 +13,8 @@ namespace UpdateLauncher {
         public void WriteLog(string severity, string message)
         {
             try {
+                Directory.CreateDirectory(Path.GetDirectoryName(_logPath));
+
                 // OpenWrite does not truncate, so seeking to the end turns it into an append; each
                 // call reopens the file, so entries from concurrent writers are not ordered.
                 using (var fileStream = File.OpenWrite(_logPath)) {
