@@ -44,6 +44,7 @@ namespace UpdateLauncher {
 
             var syncObject = new object();
             var ipcResult = false;
+            var signalled = false;
 
             // Background thread so a listener still blocked in WaitForConnection cannot keep the
             // process alive after Main returns.
@@ -51,6 +52,7 @@ namespace UpdateLauncher {
                 ipcResult = IPCListener.WaitForMagicPacket();
 
                 lock (syncObject) {
+                    signalled = true;
                     Monitor.Pulse(syncObject);
                 }
             });
@@ -62,14 +64,15 @@ namespace UpdateLauncher {
                 _logger.Error("IPC timeout occurred");
 
                 lock (syncObject) {
+                    signalled = true;
                     Monitor.Pulse(syncObject);
                 }
             }, null, Settings.IPCTimeout, -1);
 
-            // Pulse without a waiter is lost, so a pulse that fires before Main reaches Wait would
-            // leave Main blocked.
+            // Pulse without a waiter is lost, so Main waits only while nothing has signalled yet.
             lock (syncObject) {
-                Monitor.Wait(syncObject);
+                if (!signalled)
+                    Monitor.Wait(syncObject);
             }
 
             if (!ipcResult) {
