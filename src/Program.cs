@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using System.Threading;
 
@@ -59,8 +60,8 @@ namespace UpdateLauncher {
             ipcThread.IsBackground = true;
             ipcThread.Start();
 
-            // ReSharper disable once ObjectCreationAsStatement
-            new Timer(_ => {
+            // Kept alive until the wait ends: an unreferenced Timer can be collected and never fire.
+            var timer = new Timer(_ => {
                 _logger.Error("IPC timeout occurred");
 
                 lock (syncObject) {
@@ -74,6 +75,7 @@ namespace UpdateLauncher {
                 if (!signalled)
                     Monitor.Wait(syncObject);
             }
+            GC.KeepAlive(timer);
 
             if (!ipcResult) {
                 _logger.Error("Failed to wait for Magic Packet");
