@@ -11,10 +11,10 @@ namespace UpdateLauncher {
 
             // Accepts exactly one client, inbound only; WaitForConnection blocks with no timeout,
             // so the caller must bound the wait itself.
-            using (var pipeServer = new NamedPipeServerStream(Settings.PipeName, PipeDirection.In)) {
-                pipeServer.WaitForConnection();                
-                
-                try {
+            try {
+                using (var pipeServer = new NamedPipeServerStream(Settings.PipeName, PipeDirection.In)) {
+                    pipeServer.WaitForConnection();                
+                    
                     using (var reader = new StreamReader(pipeServer)) {
                         received = reader.ReadLine();                        
                         _logger.Info($"Received data: '{received}'");
@@ -26,10 +26,10 @@ namespace UpdateLauncher {
                         return result;
                     }
                 }
-                catch (IOException e) {
-                    _logger.Error($"I/O Error: {e.Message}");
-                    return false;
-                }
+            }
+            catch (IOException e) {
+                _logger.Error($"I/O Error: {e.Message}");
+                return false;
             }
         }
     }
