@@ -7,8 +7,6 @@ namespace UpdateLauncher {
 
         public static bool WaitForMagicPacket()
         {
-            string received;
-
             // Accepts exactly one client, inbound only; WaitForConnection blocks with no timeout,
             // so the caller must bound the wait itself.
             try {
@@ -16,7 +14,7 @@ namespace UpdateLauncher {
                     pipeServer.WaitForConnection();                
                     
                     using (var reader = new StreamReader(pipeServer)) {
-                        received = reader.ReadLine();                        
+                        var received = reader.ReadLine();                        
                         _logger.Info($"Received data: '{received}'");
 
                         // Only the first line counts; a null from an empty stream compares unequal
