@@ -68,7 +68,7 @@ namespace UpdateLauncher {
                     signalled = true;
                     Monitor.Pulse(syncObject);
                 }
-            }, null, Settings.IPCTimeout, -1);
+            }, null, Settings.IPCTimeout, Timeout.Infinite);
 
             // Pulse without a waiter is lost, so Main waits only while nothing has signalled yet.
             lock (syncObject) {
